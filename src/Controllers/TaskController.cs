@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Entity;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using Microsoft.AspNet.Identity;
+using Microsoft.AspNet.Identity.EntityFramework;
+using Microsoft.AspNet.Identity.Owin;
+using Microsoft.Owin.Security;
+using WebGardenService.Models;
+
+namespace WebGardenService.Controllers
+{
+    public class TaskController : Controller
+    {
+        private readonly ApplicationDbContext _db = new ApplicationDbContext();
+        private readonly GardenServicesContext _dbContext = new GardenServicesContext();
+        private ApplicationSignInManager _signInManager;
+        private ApplicationUserManager _userManager;
+
+        public ApplicationUserManager UserManager
+        {
+            get
+            {
+                return _userManager ?? HttpContext.GetOwinContext().GetUserManager<ApplicationUserManager>();
+            }
+            private set
+            {
+                _userManager = value;
+            }
+        }
+
+        public ApplicationSignInManager SignInManager
+        {
+            get
+            {
+                return _signInManager ?? HttpContext.GetOwinContext().Get<ApplicationSignInManager>();
+            }
+            private set { _signInManager = value; }
+        }
+        public ActionResult Index()
+        {
+            var uname = HttpContext.User.Identity.Name;
+            Guid companyGuid = Guid.Empty;
+            var users = _db.Users;
+            foreach (ApplicationUser user in users)
+            {
+                if (user.UserName == uname)
+                {
+                    companyGuid = user.CompanyGuid;
+                }
+            }
+            if (companyGuid != Guid.Empty)
+            {
+                var tasks =
+                    _dbContext.Tasks.ToList()
+                        .Where(r => r.CompanyGuid == companyGuid);
+                ViewBag.datasource =
+                    tasks.ToList();
+            }
+            return View();
+        }
+
+        public ActionResult Insert([System.Web.Http.FromBody] JobTask value)
+        {
+            Guid companyGuid = Guid.Empty;
+            var uname = HttpContext.User.Identity.Name;
+            var users = _db.Users;
+            foreach (ApplicationUser user in users)
+            {
+                if (user.UserName == uname)
+                {
+                    companyGuid = user.CompanyGuid;
+                }
+            }
+            if (companyGuid != Guid.Empty)
+            {
+
+                _dbContext.Tasks.Add(value);
+                value.CompanyGuid = companyGuid;
+                _dbContext.Entry(value).State = EntityState.Added;
+                _dbContext.SaveChanges();
+
+                return Json(value, JsonRequestBehavior.AllowGet);
+            }
+            return Json(value, JsonRequestBehavior.AllowGet);
+        }
+        public ActionResult Update([System.Web.Http.FromBody] JobTask value)
+        {
+            Guid companyGuid = GetCompanyGuid();
+            var original = _dbContext.Tasks.Single(v => v.TaskId == value.TaskId && v.CompanyGuid == companyGuid);
+            value.CompanyGuid = companyGuid;
+            _dbContext.Entry(original).CurrentValues.SetValues(value);
+            _dbContext.Entry(original).State = EntityState.Modified;
+            _dbContext.SaveChanges();
+            var tasks = _dbContext.Tasks.Where(r => r.CompanyGuid == companyGuid).ToList();
+            return Json(tasks, JsonRequestBehavior.AllowGet);
+        }
+        public ActionResult Delete(int key)
+        {
+            Guid companyGuid = GetCompanyGuid();
+            _dbContext.Tasks.Remove(_dbContext.Tasks.Single(v => v.TaskId == key && v.CompanyGuid == companyGuid));
+            _dbContext.SaveChanges();
+            var tasks = _dbContext.Tasks.Where(r => r.CompanyGuid == companyGuid).ToList();
+            return Json(tasks, JsonRequestBehavior.AllowGet);
+        }
+        private Guid GetCompanyGuid()
+        {
+            var uname = HttpContext.User.Identity.Name;
+            Guid companyGuid = Guid.Empty;
+            foreach (ApplicationUser user in _db.Users)
+            {
+                if (user.UserName == uname)
+                {
+                    companyGuid = user.CompanyGuid;
+                }
+            }
+            return companyGuid;
+        }
+    }
+}
