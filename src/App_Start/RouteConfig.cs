@@ -1,0 +1,14 @@
+using System.Web.Mvc;
+using System.Web.Routing;
+
+namespace WebGardenService
+{
+    public class RouteConfig
+    {
+        public static void RegisterRoutes(RouteCollection routes)
+        {
+            routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
+            routes.MapRoute("Default", "{controller}/{action}/{id}", new { controller = "Home", action = "Index", id = UrlParameter.Optional });
+        }
+    }
+}
