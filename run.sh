@@ -20,8 +20,7 @@ start() {
     database
     dotnet build src/WebGardenService.csproj -nologo -v q
     mkdir -p .run
-    [ -f .run/nginx.pid ] && nginx -p "$PWD/" -c nginx.conf -s stop 2>/dev/null || true
-    pkill -f "fastcgi-mono-server4.*tcp:127.0.0.1:9000" && sleep 2 || true
+    pkill -f "fastcgi-mono-server4.*tcp:127.0.0.1:9000|nginx -p .* -c nginx.conf" && sleep 2 || true
     nohup fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 > .run/fastcgi.log 2>&1 &
     nginx -p "$PWD/" -c nginx.conf
     echo "Serving http://127.0.0.1:8080"
