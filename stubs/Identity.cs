@@ -157,10 +157,13 @@ namespace Microsoft.AspNet.Identity
         public IdentityResult(params string[] errors)
         {
             Errors = errors;
-            Succeeded = errors.Length == 0;
         }
 
-        public bool Succeeded { get; private set; }
+        public bool Succeeded
+        {
+            get { return !Errors.Any(); }
+        }
+
         public IEnumerable<string> Errors { get; private set; }
     }
 

@@ -139,7 +139,7 @@ namespace Npgsql
                 case DbProjectExpression project:
                     return "SELECT " + Columns(project.Projection) + " FROM " + From(project.Input);
                 case DbLimitExpression limit:
-                    return "SELECT * FROM (" + Sql(limit.Argument) + ") AS \"Limit\" LIMIT " + Sql(limit.Limit);
+                    return "SELECT * FROM " + From(limit.Argument, "Limit") + " LIMIT " + Sql(limit.Limit);
                 case DbGroupByExpression groupBy:
                     return GroupBy(groupBy);
                 case DbComparisonExpression comparison:
@@ -178,7 +178,7 @@ namespace Npgsql
             }
             var names = ((RowType)((CollectionType)groupBy.ResultType.EdmType).TypeUsage.EdmType).Properties;
             var columns = aggregates.Select((a, i) => "CAST(COUNT(" + string.Join(", ", a.Arguments.Select(Sql)) + ") AS integer) AS " + Quote(names[i].Name));
-            return "SELECT " + string.Join(", ", columns) + " FROM (" + Sql(groupBy.Input.Expression) + ") AS " + Quote(groupBy.Input.VariableName);
+            return "SELECT " + string.Join(", ", columns) + " FROM " + From(groupBy.Input.Expression, groupBy.Input.VariableName);
         }
 
         private string Columns(DbExpression projection)
@@ -195,8 +195,13 @@ namespace Npgsql
 
         private string From(DbExpressionBinding binding)
         {
-            var scan = binding.Expression as DbScanExpression;
-            return (scan != null ? Table(scan) : "(" + Sql(binding.Expression) + ")") + " AS " + Quote(binding.VariableName);
+            return From(binding.Expression, binding.VariableName);
+        }
+
+        private string From(DbExpression relation, string alias)
+        {
+            var scan = relation as DbScanExpression;
+            return (scan != null ? Table(scan) : "(" + Sql(relation) + ")") + " AS " + Quote(alias);
         }
 
         private static string Table(DbScanExpression scan)
