@@ -8,7 +8,12 @@ set -euo pipefail
 cd "$(dirname "$0")"
 
 database() {
-    pg_ctlcluster 15 main status >/dev/null 2>&1 || pg_ctlcluster 15 main start
+    # A server that is still shutting down, or a stale pid file, can pass for a running one:
+    # wait until a server answers, starting one as soon as the cluster is free.
+    for _ in $(seq 60); do
+        pg_isready -q && break
+        pg_ctlcluster 15 main start || sleep 1
+    done
     sql() { runuser -u postgres -- psql -qtAc "$1" "${2:-postgres}"; }
     [ -n "$(sql "SELECT 1 FROM pg_roles WHERE rolname = 'garden'")" ] || sql "CREATE ROLE garden LOGIN PASSWORD 'garden'"
     [ -n "$(sql "SELECT 1 FROM pg_database WHERE datname = 'gardenservices'")" ] || sql "CREATE DATABASE gardenservices OWNER garden"
