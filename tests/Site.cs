@@ -43,7 +43,7 @@ namespace WebGardenService.Tests
         // The user name in the sign-in cookie the request sent back, or null.
         public static string SignedIn(Controller controller)
         {
-            var cookie = controller.Response.Cookies.AllKeys.Contains(FormsAuthentication.FormsCookieName) ? controller.Response.Cookies[FormsAuthentication.FormsCookieName] : null;
+            var cookie = controller.Response.Cookies[FormsAuthentication.FormsCookieName];
             return cookie == null || cookie.Value == "" ? null : FormsAuthentication.Decrypt(cookie.Value).Name;
         }
 
