@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts the site as the README does, then fetches each screen: 200 with its content, or for a
 # screen that needs sign-in the redirect to the login page; then registers a user through the
-# site and fetches the company screens signed in.
+# site, fetches the company screens signed in and adds a row to each.
 set -uo pipefail
 cd "$(dirname "$0")/.."
 ./run.sh start || exit 1
@@ -50,6 +50,21 @@ check /Task 200 'name="TaskCost"'
 check /JobCosting 200 'name="JobDescription"'
 check /Gantt 200 'id="tasks"'
 check /Gantt/MyDataIn 200 "Good Job"
+
+# A row is saved only by a post that carries the page's anti-forgery token, as the page posts it.
+for row in Company/Insert:CompanyName ClockingMachine/Insert:CellNo Resource/Insert:ResourceName Task/Insert:Name JobCosting/Insert:JobDescription Gantt/AddRecord:Task.Name; do
+    screen=${row%%/*} action=${row%:*} field=${row#*:}
+    check /$screen 200
+    token=$(grep -o 'name="__RequestVerificationToken" type="hidden" value="[^"]*' "$jar.page" | sed 's/.*value="//')
+    curl -s -b "$jar" -o /dev/null -d "$field=forged" "$site/$action"
+    curl -s -b "$jar" -o /dev/null "$site/$action?$field=forged"
+    curl -s -b "$jar" -o /dev/null --data-urlencode "__RequestVerificationToken=$token" -d "$field=posted" "$site/$action"
+    check /$screen 200 posted
+    if grep -q forged "$jar.page"; then
+        echo "FAIL $action saved a row without the token"
+        failed=$((failed + 1))
+    fi
+done
 
 rm -f "$jar" "$jar.page"
 echo "smoke: $passed passed, $failed failed"

@@ -68,6 +68,8 @@ namespace WebGardenService.Controllers
             return View();
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Insert(ClockingMachine value)
         {
             Guid companyGuid = Guid.Empty;
@@ -93,6 +95,8 @@ namespace WebGardenService.Controllers
             return Json(value, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Update(ClockingMachine value)
         {
             Guid companyGuid = GetCompanyGuid();
@@ -106,6 +110,8 @@ namespace WebGardenService.Controllers
             return Json(data, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(System.Int32 key)
         {
             Guid companyGuid = GetCompanyGuid();

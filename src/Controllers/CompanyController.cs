@@ -70,6 +70,8 @@ namespace WebGardenService.Controllers
             return View();
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Insert(Company value)
         {
             Guid companyGuid = Guid.Empty;
@@ -95,6 +97,8 @@ namespace WebGardenService.Controllers
             return Json(value, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Update(Company value)
         {
             Guid companyGuid = GetCompanyGuid();
@@ -108,6 +112,8 @@ namespace WebGardenService.Controllers
             return Json(data, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(System.Int32 key)
         {
             Guid companyGuid = GetCompanyGuid();
@@ -118,6 +124,8 @@ namespace WebGardenService.Controllers
             return Json(data, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ChildUpdate(Users value)
         {
             Guid companyGuid = GetCompanyGuid();
@@ -131,6 +139,8 @@ namespace WebGardenService.Controllers
             return Json(data, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ChildInsert(Users value)
         {
             Guid companyGuid = Guid.Empty;
@@ -162,6 +172,8 @@ namespace WebGardenService.Controllers
             return null;
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ChildDelete(System.Int32 key)
         {
             Guid companyGuid = GetCompanyGuid();

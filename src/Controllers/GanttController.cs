@@ -272,6 +272,7 @@ namespace WebGardenService.Controllers
         /// belongs to another company. That exception is swallowed and nothing is deleted.
         /// </summary>
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public void Delete(GanttData Task)
         {
             try
@@ -293,6 +294,7 @@ namespace WebGardenService.Controllers
         /// Resources are stored as comma-ended id and name strings.
         /// </summary>
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public void AddRecord(string jobno, GanttData Task, List<myDropDown> Resource)
         {
             Guid companyGuid = Guid.Empty;
@@ -321,6 +323,7 @@ namespace WebGardenService.Controllers
         /// company, and a real save all give the same answer.
         /// </summary>
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult UpdateRecord(string jobno, GanttData Task, List<myDropDown> Resource)
         {
             Guid companyGuid = Guid.Empty;

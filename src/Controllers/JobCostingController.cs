@@ -59,6 +59,8 @@ namespace WebGardenService.Controllers
             return View();
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Insert(Job value)
         {
             var companyGuid = Guid.Empty;
@@ -102,6 +104,8 @@ namespace WebGardenService.Controllers
             return companyGuid;
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Update(Job value)
         {
             var companyGuid = CurrentCompanyGuid();
@@ -129,6 +133,8 @@ namespace WebGardenService.Controllers
             return Json(data, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(int key)
         {
             var companyGuid = CurrentCompanyGuid();

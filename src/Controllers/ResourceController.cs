@@ -62,6 +62,8 @@ namespace WebGardenService.Controllers
             }
             return View();
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Insert([System.Web.Http.FromBody] Resource value)
         {
             Guid companyGuid = Guid.Empty;
@@ -86,6 +88,8 @@ namespace WebGardenService.Controllers
             }
             return Json(value, JsonRequestBehavior.AllowGet);
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Update([System.Web.Http.FromBody] Resource value)
         {
             Guid companyGuid = GetCompanyGuid();
@@ -97,6 +101,8 @@ namespace WebGardenService.Controllers
             var resources = _dbContext.Resources.Where(r => r.CompanyGuid == companyGuid).ToList();
             return Json(resources, JsonRequestBehavior.AllowGet);
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(int key)
         {
             Guid companyGuid = GetCompanyGuid();

@@ -63,6 +63,8 @@ namespace WebGardenService.Controllers
             return View();
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Insert([System.Web.Http.FromBody] JobTask value)
         {
             Guid companyGuid = Guid.Empty;
@@ -87,6 +89,8 @@ namespace WebGardenService.Controllers
             }
             return Json(value, JsonRequestBehavior.AllowGet);
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Update([System.Web.Http.FromBody] JobTask value)
         {
             Guid companyGuid = GetCompanyGuid();
@@ -98,6 +102,8 @@ namespace WebGardenService.Controllers
             var tasks = _dbContext.Tasks.Where(r => r.CompanyGuid == companyGuid).ToList();
             return Json(tasks, JsonRequestBehavior.AllowGet);
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(int key)
         {
             Guid companyGuid = GetCompanyGuid();

@@ -9,7 +9,13 @@ function send(button, action) {
             data.append('key', input.value);
         }
     });
-    fetch(table.dataset.url + action, { method: 'POST', body: data, credentials: 'same-origin' })
+    fetch(table.dataset.url + action, { method: 'POST', body: token(data), credentials: 'same-origin' })
         .then(function (response) { return response.text(); })
         .then(function (text) { text ? location.reload() : alert(table.dataset.refused); });
+}
+
+// Adds the layout's anti-forgery token to a post's fields; the server refuses a post without it.
+function token(data) {
+    data.append('__RequestVerificationToken', document.getElementsByName('__RequestVerificationToken')[0].value);
+    return data;
 }
