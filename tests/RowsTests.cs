@@ -47,7 +47,9 @@ namespace WebGardenService.Tests
         {
             var owner = Site.Register();
             var email = Guid.NewGuid() + "@example.com";
-            Assert.NotNull(Site.Controller<CompanyController>(owner).ChildInsert(new Users { Email = email, Password = "secret" }));
+            var insert = Site.Controller<CompanyController>(owner);
+            Assert.NotNull(insert.ChildInsert(new Users { Email = email, Password = "secret" }));
+            Assert.Null(Site.SignedIn(insert));
             Assert.Null(Site.Controller<CompanyController>(owner).ChildInsert(new Users { Email = email, Password = "other" }));
             Assert.Null(Site.Controller<CompanyController>(owner).ChildInsert(new Users { Email = "new-" + email, Password = "" }));
             Assert.Equal(Site.CompanyGuid(owner), Site.CompanyGuid(email));

@@ -159,8 +159,6 @@ namespace WebGardenService.Controllers
                 var result = UserManager.Create(user, value.Password);
                 if (result.Succeeded)
                 {
-                    SignInManager.SignInAsync(user, false, false);
-
                     value.CompanyGuid = companyGuid;
                     _dbContext.Userses.Add(value);
                     _dbContext.SaveChanges();
