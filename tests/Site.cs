@@ -78,6 +78,8 @@ namespace WebGardenService.Tests
             {
                 get { return _cookies; }
             }
+
+            public override int StatusCode { get; set; }
         }
     }
 }

@@ -269,7 +269,7 @@ namespace WebGardenService.Controllers
         }
         /// <summary>
         /// The lookup matches both id and company, so Single throws when the task is missing or
-        /// belongs to another company. That exception is swallowed and nothing is deleted.
+        /// belongs to another company. Then nothing is deleted and the answer is status 500.
         /// </summary>
         [HttpPost]
         [ValidateAntiForgeryToken]
@@ -284,7 +284,7 @@ namespace WebGardenService.Controllers
             }
             catch (Exception)
             {
-                
+                Response.StatusCode = 500;
             }
             
         }
