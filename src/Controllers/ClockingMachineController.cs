@@ -136,5 +136,14 @@ namespace WebGardenService.Controllers
             return companyGuid;
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _db.Dispose();
+                _dbContext.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

@@ -195,5 +195,15 @@ namespace WebGardenService.Controllers
             }
             return companyGuid;
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _db.Dispose();
+                _dbContext.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

@@ -224,7 +224,6 @@ namespace WebGardenService.Controllers
                 companyGuid = applicationUser.CompanyGuid;
             }
 
-            GardenServicesContext _dbContext = new GardenServicesContext();
             var Resource = _dbContext.Resources.ToList().Where(j => j.CompanyGuid == companyGuid);
             
             // Ids are turned into invariant-culture strings so they compare as text with the
@@ -405,6 +404,16 @@ namespace WebGardenService.Controllers
                     .Aggregate(resourceValue, (current, changetext) => current + changetext + ",");
             }
             return resourceValue;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _db.Dispose();
+                _dbContext.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -200,5 +200,15 @@ namespace WebGardenService.Controllers
             }
             return View();
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _db.Dispose();
+                _dbContext.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

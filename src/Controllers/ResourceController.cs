@@ -124,5 +124,15 @@ namespace WebGardenService.Controllers
             }
             return companyGuid;
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _db.Dispose();
+                _dbContext.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }
