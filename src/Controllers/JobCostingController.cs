@@ -41,12 +41,11 @@ namespace WebGardenService.Controllers
 
             var companyGuid = Guid.Empty;
             string userName = HttpContext.User.Identity.Name;
-            var s = _db.Users;
-            foreach (ApplicationUser u in s)
+            foreach (ApplicationUser u in _db.Users)
             {
                 if(u.UserName == userName)
                 {
-                    companyGuid = (System.Guid)u.CompanyGuid;
+                    companyGuid = u.CompanyGuid;
                 }
             }
             if(companyGuid != Guid.Empty)
@@ -65,12 +64,11 @@ namespace WebGardenService.Controllers
         {
             var companyGuid = Guid.Empty;
             string userName = HttpContext.User.Identity.Name;
-            var s = _db.Users;
-            foreach (ApplicationUser u in s)
+            foreach (ApplicationUser u in _db.Users)
             {
                 if (u.UserName == userName)
                 {
-                    companyGuid = (System.Guid)u.CompanyGuid;
+                    companyGuid = u.CompanyGuid;
                 }
             }
             if (companyGuid != Guid.Empty)
@@ -79,7 +77,7 @@ namespace WebGardenService.Controllers
                     .Jobs
                     .Add(value);
                 value.CompanyGuid = companyGuid;
-                _dbContext.Entry(value).State = System.Data.Entity.EntityState.Added;
+                _dbContext.Entry(value).State = EntityState.Added;
 
                 _dbContext
                     .SaveChanges();
@@ -98,7 +96,7 @@ namespace WebGardenService.Controllers
             {
                 if (u.UserName == userName)
                 {
-                    companyGuid = (System.Guid)u.CompanyGuid;
+                    companyGuid = u.CompanyGuid;
                 }
             }
             return companyGuid;
@@ -110,18 +108,18 @@ namespace WebGardenService.Controllers
         {
             var companyGuid = CurrentCompanyGuid();
 
-            var _value = _dbContext
+            var original = _dbContext
                         .Jobs
                         .Single(v => v.JobId == value.JobId && v.CompanyGuid == companyGuid);
 
             value.CompanyGuid = companyGuid;
 
             _dbContext
-                .Entry(_value)
+                .Entry(original)
                 .CurrentValues
                 .SetValues(value);
 
-            _dbContext.Entry(_value).State = EntityState.Modified;
+            _dbContext.Entry(original).State = EntityState.Modified;
 
             _dbContext
                 .SaveChanges();
@@ -169,12 +167,12 @@ namespace WebGardenService.Controllers
                     companyGuid = p.CompanyGuid;
                 if (companyGuid != Guid.Empty)
                 {
-                    var data_Tasks = _dbContext
+                    var tasks = _dbContext
                     .Tasks
                     .ToList()
                     .Where(g => g.CompanyGuid == companyGuid);
                     var results = new List<object>();
-                    foreach (JobTask v in data_Tasks)
+                    foreach (JobTask v in tasks)
                         results.Add(new
                         {
                             TaskId = v.TaskId,
@@ -183,12 +181,12 @@ namespace WebGardenService.Controllers
 
                     ViewData["DropDownTask"] = results;
 
-                    var dataCompany = _dbContext
+                    var jobs = _dbContext
                     .Jobs
                     .ToList().Where(v => v.CompanyGuid == companyGuid);
 
                     var result = new List<object>();
-                    foreach (Job v in dataCompany)
+                    foreach (Job v in jobs)
                         result.Add(new
                         {
                             JobId = v.JobId,
