@@ -112,10 +112,10 @@ namespace WebGardenService.Controllers
 
         [HttpPost]
         [ValidateAntiForgeryToken]
-        public ActionResult Delete(System.Int32 key)
+        public ActionResult Delete(int key)
         {
             Guid companyGuid = GetCompanyGuid();
-            var item = _dbContext.ClockingMachines.Remove(_dbContext.ClockingMachines.Single(v => v.ClockingMachineId == key && v.CompanyGuid == companyGuid));
+            _dbContext.ClockingMachines.Remove(_dbContext.ClockingMachines.Single(v => v.ClockingMachineId == key && v.CompanyGuid == companyGuid));
             _dbContext.SaveChanges();
 
             var data = _dbContext.ClockingMachines.Where(v => v.CompanyGuid == companyGuid).ToList();

@@ -114,10 +114,10 @@ namespace WebGardenService.Controllers
 
         [HttpPost]
         [ValidateAntiForgeryToken]
-        public ActionResult Delete(System.Int32 key)
+        public ActionResult Delete(int key)
         {
             Guid companyGuid = GetCompanyGuid();
-            var item = _dbContext.Companies.Remove(_dbContext.Companies.Single(v => v.CompanyId == key && v.CompanyGuid == companyGuid));
+            _dbContext.Companies.Remove(_dbContext.Companies.Single(v => v.CompanyId == key && v.CompanyGuid == companyGuid));
             _dbContext.SaveChanges();
 
             var data = _dbContext.Companies.Where(c => c.CompanyGuid == companyGuid).ToList();
@@ -172,10 +172,10 @@ namespace WebGardenService.Controllers
 
         [HttpPost]
         [ValidateAntiForgeryToken]
-        public ActionResult ChildDelete(System.Int32 key)
+        public ActionResult ChildDelete(int key)
         {
             Guid companyGuid = GetCompanyGuid();
-            var item = _dbContext.Userses.Remove(_dbContext.Userses.Single(v => v.UserId == key && v.CompanyGuid == companyGuid));
+            _dbContext.Userses.Remove(_dbContext.Userses.Single(v => v.UserId == key && v.CompanyGuid == companyGuid));
             _dbContext.SaveChanges();
 
             var data = _dbContext.Userses.Where(u => u.CompanyGuid == companyGuid).ToList();
