@@ -104,10 +104,10 @@ namespace WebGardenService.Controllers
             }
             // Only jobs of the user's company go into the dropdown. The filter runs after the jobs
             // are loaded.
-            var Job = _dbContext.Jobs.ToList().Where(f => f.CompanyGuid == companyGuid);
+            var jobs = _dbContext.Jobs.ToList().Where(f => f.CompanyGuid == companyGuid);
             List<object> jobsList = new List<object>();
 
-            foreach (var item in Job)
+            foreach (var item in jobs)
             {
                 jobsList.Add(new { id = item.JobId, ddtext = item.JobDescription });
 
@@ -115,10 +115,6 @@ namespace WebGardenService.Controllers
             ViewData["DropDownJob"] = jobsList;
             var data = GetDataSourceJob(jobno);
             ViewBag.datasource1 = data;
-            var Resource = _dbContext.Resources.ToList().Where(g => g.CompanyGuid == companyGuid);
-
-            List<Resource> resources = Resource.Select(item => new Resource()
-            { ResourceId = item.ResourceId, ddtext = item.ResourceName }).ToList();
             ViewBag.resources = dropdown();
             return Json(data, JsonRequestBehavior.AllowGet);
         }
@@ -136,10 +132,10 @@ namespace WebGardenService.Controllers
             {
                 companyGuid = applicationUser.CompanyGuid;
             }
-            var Job = _dbContext.Jobs.ToList().Where(f => f.CompanyGuid == companyGuid);
+            var jobs = _dbContext.Jobs.ToList().Where(f => f.CompanyGuid == companyGuid);
             List<object> jobsList = new List<object>();
 
-            foreach (var item in Job)
+            foreach (var item in jobs)
             {
                 jobsList.Add(new { id = item.JobId, ddtext = item.JobDescription});
 
@@ -147,10 +143,6 @@ namespace WebGardenService.Controllers
             ViewData["DropDownJob"] = jobsList;
             var data = GetDataSource();
             ViewBag.datasource1 = data;
-            var Resource = _dbContext.Resources.ToList().Where(g => g.CompanyGuid == companyGuid);
-
-            List<Resource> resources = Resource.Select(item => new Resource()
-                { ResourceId = item.ResourceId, ddtext = item.ResourceName }).ToList();
             ViewBag.resources = dropdown();
             return View();
         }
@@ -224,16 +216,12 @@ namespace WebGardenService.Controllers
                 companyGuid = applicationUser.CompanyGuid;
             }
 
-            var Resource = _dbContext.Resources.ToList().Where(j => j.CompanyGuid == companyGuid);
+            var resources = _dbContext.Resources.ToList().Where(j => j.CompanyGuid == companyGuid);
             
             // Ids are turned into invariant-culture strings so they compare as text with the
             // pieces split from the stored string.
-            var rolesList = Resource.Select(item => new myDropDown()
+            return resources.Select(item => new myDropDown()
                 { ResourceID = item.ResourceId.ToString(CultureInfo.InvariantCulture), ddtext = item.ResourceName }).ToList();
-
-            List<myDropDown> data = rolesList.ToList();
-            IEnumerable<object> please = data;
-            return please;
         }
         /// <summary>
         /// Turns a stored string such as "3,7," back into a list of ids. Only ids that belong to
@@ -242,29 +230,15 @@ namespace WebGardenService.Controllers
         /// </summary>
         public List<string> GetResourceValues(string resourceArr)
         {
-            
-            Guid companyGuid = Guid.Empty;
-            String name = HttpContext.User.Identity.Name;
-
-            IDbSet<ApplicationUser> users = _db.Users;
-            foreach (var applicationUser in users)
-            {
-                if (applicationUser.UserName == name)
-                {
-                    companyGuid = applicationUser.CompanyGuid;
-                }
-            }
-            List<string> id = new List<string>();
-            var r = resourceArr.Split(',');
-            IEnumerable<object> resources = dropdown();
+            List<string> ids = new List<string>();
             // This cast works because dropdown returns a List<myDropDown> behind its
             // IEnumerable<object> type.
-            List<myDropDown> resources2 = resources as List<myDropDown>;
-            foreach (var s in r)
+            List<myDropDown> resources = dropdown() as List<myDropDown>;
+            foreach (var s in resourceArr.Split(','))
             {
-                id.AddRange(resources2.Where(data => s == data.ResourceID).Select(data => data.ResourceID));
+                ids.AddRange(resources.Where(data => s == data.ResourceID).Select(data => data.ResourceID));
             }
-            return id;
+            return ids;
         }
         /// <summary>
         /// The lookup matches both id and company, so Single throws when the task is missing or
@@ -369,17 +343,17 @@ namespace WebGardenService.Controllers
         public string GetResourceId(List<myDropDown> resources)
         {
             var resourceId = "";
-            bool f = true;
+            bool hasResources = true;
             if (resources == null)
-                f = false;
+                hasResources = false;
             if (resources != null && (resources.Count == 0 || resources[0] == null))
-                f = false;
-            if (f)
+                hasResources = false;
+            if (hasResources)
             {
                 resourceId = resources
                     .Where(i => i != null)
                     .Select(i => i.ResourceID)
-                    .Aggregate(resourceId, (current, changetext) => current + changetext + ",");
+                    .Aggregate(resourceId, (current, id) => current + id + ",");
             }
             return resourceId;
         }
@@ -391,17 +365,17 @@ namespace WebGardenService.Controllers
         {
 
             var resourceValue = "";
-            bool f = true;
+            bool hasResources = true;
             if (resources == null)
-                f = false;
+                hasResources = false;
             if (resources != null && (resources.Count == 0 || resources[0] == null))
-                f = false;
-            if (f)
+                hasResources = false;
+            if (hasResources)
             {
                 resourceValue = resources
                     .Where(i => i != null)
                     .Select(i => i.ddtext)
-                    .Aggregate(resourceValue, (current, changetext) => current + changetext + ",");
+                    .Aggregate(resourceValue, (current, name) => current + name + ",");
             }
             return resourceValue;
         }
